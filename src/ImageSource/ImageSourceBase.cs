@@ -1,11 +1,8 @@
-using ErrorControl;
 using EVDll;
-using ImageControl;
 using ImageSource.Onnx;
 using LogModule;
 using Microsoft.Win32;
 using OpenCvSharp;
-using OpenCvSharp.Extensions;
 using OpenCvSharp.Flann;
 using Rubyer;
 using System;
@@ -1223,7 +1220,7 @@ namespace ImageSource
             Mat mat = new Mat();
             if (bitmap != null)
             {
-                int type;
+                MatType type;
                 switch (bitmap.PixelFormat)
                 {
                     case System.Drawing.Imaging.PixelFormat.Format24bppRgb:

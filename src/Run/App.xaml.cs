@@ -1,3 +1,4 @@
+using ImageSource;
 using System.Windows;
 
 namespace Run
@@ -8,12 +9,14 @@ namespace Run
     public partial class App : Application
     {
         /// <summary>
-        /// Startup only defers to the base class, so the window named by StartupUri in App.xaml is
-        /// what opens first.
+        /// Opens the ImageFiles window through ImageSourceBase, which shows it modally, and shuts
+        /// the application down when it closes.
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            new ImageSourceBase(new ImageFiles());
+            Shutdown();
         }
     }
 }
