@@ -5,9 +5,9 @@ using System.Drawing;
 namespace EVDll
 {
     /// <summary>
-    /// CPU分割
+    /// 分割模型调用，每个派生类因类型参数不同而有自己的模型
     /// </summary>
-    public static class AI_Cpu_Disp
+    public class SegmentationDisp<TDisp>
     {
         private static readonly StubModel model = new StubModel();
 
@@ -28,26 +28,17 @@ namespace EVDll
     }
 
     /// <summary>
+    /// CPU分割
+    /// </summary>
+    public class AI_Cpu_Disp : SegmentationDisp<AI_Cpu_Disp>
+    {
+    }
+
+    /// <summary>
     /// GPU分割
     /// </summary>
-    public static class AI_Gpu_Disp
+    public class AI_Gpu_Disp : SegmentationDisp<AI_Gpu_Disp>
     {
-        private static readonly StubModel model = new StubModel();
-
-        public static void Init(string path, ref string erro)
-        {
-            model.Init(path, ref erro);
-        }
-
-        public static Bitmap Run(Bitmap image, ref string erro, double conf, double nms)
-        {
-            return model.Segment(image, ref erro, conf);
-        }
-
-        public static void Close()
-        {
-            model.Close();
-        }
     }
 
     /// <summary>
