@@ -150,8 +150,7 @@ namespace ImageSource
         /// <summary>
         /// Matched against Path.GetExtension, which returns only the last dot and what follows it,
         /// such as ".png" or ".bmp". Entries with spaces, like ".tiff lzw", can never match a real
-        /// file. The match is case-sensitive: ".BMP" is listed, but ".JPG" or ".PNG" files are
-        /// skipped.
+        /// file. The folder scan ignores case, so ".JPG" or ".PNG" files are listed too.
         /// </summary>
         private List<string> ExtensionList
         {
@@ -345,7 +344,7 @@ namespace ImageSource
                                 };
 
                                 string Extension = Path.GetExtension(imageInfo.ImagePath);
-                                if (ExtensionList.Contains(Extension))
+                                if (ExtensionList.Contains(Extension, StringComparer.OrdinalIgnoreCase))
                                 {
                                     ImageInfos.Add(imageInfo);
                                 }
@@ -375,10 +374,9 @@ namespace ImageSource
             // Init subscribes Closed on every call, so showing the same dialog object twice adds
             // the handler twice.
             Init(imageFiles);
-            // imageFiles is still the previous value or null here, so this call can only draw into
-            // an earlier dialog; the new one gets the image only on a later selection.
-            ShowImage(image);
             this.imageFiles = imageFiles;
+            // The dialog is set first, so the image already loaded is drawn into the new dialog.
+            ShowImage(image);
             //同步显示，需要阻塞
             imageFiles.ShowDialog();
         }

@@ -437,8 +437,7 @@ namespace ImageSource
                 Mat srcImage = null;
                 string erro = "";
                 string elapsedTime = "";
-                // When loading fails, no return follows, so the background task below still runs.
-                // It is guarded only by File.Exists on ImagePath.
+                // When loading fails, NG is shown and no inference starts.
                 if (ExcuteRun(true, RunStytle))
                 {
                     // Inference needs a loaded model. DeviceState becomes true only after a
@@ -459,6 +458,7 @@ namespace ImageSource
                 {
                     ResultTrue = Visibility.Collapsed;
                     ResultFalse = Visibility.Visible;
+                    return;
                 }
                 // Inference runs off the UI thread. Every property, image or dialog update inside
                 // is marshalled through Dispatcher.Invoke.
@@ -471,7 +471,7 @@ namespace ImageSource
                     if (System.IO.File.Exists(ImagePath))
                     {
                         // RoateAngel is a string that is parsed here. Text that is not numeric
-                        // throws inside the task, outside this method's catch.
+                        // throws inside the task, and the task's fault handler below reports it.
                         if (IsRoate)
                             srcImage = Roateimage(image, Convert.ToDouble(RoateAngel));
                         else srcImage = image;
@@ -861,7 +861,15 @@ namespace ImageSource
                         ImageSource.view.Loading.Close(Loading);
                     });
                    
-                });
+                }).ContinueWith(task =>
+                {
+                    // An exception inside the task closes the loading window and goes to the log.
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        ImageSource.view.Loading.Close(Loading);
+                    });
+                    Log.Error(task.Exception.InnerException.Message, true);
+                }, TaskContinuationOptions.OnlyOnFaulted);
                 // This runs right after the task starts, not after inference finishes.
                 Isopen = DeviceState;
                
@@ -1040,7 +1048,17 @@ namespace ImageSource
                              {
                                  ImageSource.view.Loading.Close(Loading);
                              });
-                         });
+                         }).ContinueWith(task =>
+                         {
+                             // A model Init that throws closes the loading window, goes to the log
+                             // and returns Isopen to its previous value.
+                             Application.Current.Dispatcher.Invoke(() =>
+                             {
+                                 ImageSource.view.Loading.Close(Loading);
+                             });
+                             Log.Error(task.Exception.InnerException.Message, true);
+                             Isopen = DeviceState;
+                         }, TaskContinuationOptions.OnlyOnFaulted);
                         }
 
                         catch (Exception ex)
@@ -1422,16 +1440,22 @@ namespace ImageSource
                         SeletedImageInfo = ImageInfos[index];
                         ImagePath = SeletedImageInfo.ImagePath;
 
-                        // ImRead does not throw on a missing or unreadable file, so image can be
-                        // empty here; this branch does not check for that.
+                        // ImRead does not throw on a missing or unreadable file; it returns an
+                        // empty image.
                         image = OpenCvSharp.Cv2.ImRead(ImagePath);
+                        if (image.Empty())
+                        {
+                            ResultTrue = Visibility.Hidden;
+                            ResultFalse = Visibility.Visible;
+                            return false;
+                        }
 
                     
                     }
                     else if (AssignImage)
                     {
                         image = OpenCvSharp.Cv2.ImRead(ImagePath);
-                        if (image == null)
+                        if (image.Empty())
                         {
                             ResultTrue = Visibility.Hidden;
                             ResultFalse = Visibility.Visible;
