@@ -1253,7 +1253,7 @@ namespace ImageSource
                         throw new NotSupportedException("Unsupported pixel format.");
                 }
 
-                mat = new Mat(bitmap.Height, bitmap.Width, (MatType)type);
+                mat = new Mat(bitmap.Height, bitmap.Width, type);
 
                 System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height),
                     System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap.PixelFormat);
@@ -1264,7 +1264,7 @@ namespace ImageSource
                 {
                     byte* ptr = (byte*)bitmapDataIntPtr.ToPointer();
 
-                    if ((MatType)type == MatType.CV_8UC1)
+                    if (type == MatType.CV_8UC1)
                     {
                         // 256色灰度图
                         for (int y = 0; y < bitmap.Height; y++)
@@ -1279,7 +1279,7 @@ namespace ImageSource
                             }
                         }
                     }
-                    else if ((MatType)type == MatType.CV_8UC3)
+                    else if (type == MatType.CV_8UC3)
                     {
                         // 真彩色图
                         for (int y = 0; y < bitmap.Height; y++)
@@ -1369,7 +1369,7 @@ namespace ImageSource
                     {
                         // Advances by the Mat channel count but writes only the first three bytes.
                         // For a 4-channel Mat this takes B, G and R and drops the fourth byte.
-                        // ElemSize at 1254 equals channels only for 8-bit depth.
+                        // ElemSize in the row offset equals channels only for 8-bit depth.
                         byte* matPixelPtr = matRowPtr + x * channels;
                         byte* bitmapPixelPtr = bitmapRowPtr + x * pixelSize;
                         //彩色图像的BGR像素通道值写入位图（B通道，需采用小尾方式写入）
