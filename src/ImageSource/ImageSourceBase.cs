@@ -480,13 +480,13 @@ namespace ImageSource
                        // The image is turned into a System.Drawing bitmap because every model call
                        // takes a Bitmap.
                        System.Drawing.Bitmap bitmap = ImageSourceBase.MatToBitmap(srcImage);
-                        System.Drawing.Bitmap bitmap1 = new System.Drawing.Bitmap(1, 1);
+                        System.Drawing.Bitmap maskBitmap = new System.Drawing.Bitmap(1, 1);
                         Stopwatch stopwatch = new Stopwatch();
                         stopwatch.Start();
                         if (Select_AI_Type == "cpu")
                         {
                              
-                            bitmap1 = AI_Cpu_Disp.Run(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
+                            maskBitmap = AI_Cpu_Disp.Run(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
                             // Every error path closes the loading window itself before returning,
                             // because the shared close at the end of the task is skipped.
                             if (erro != "")
@@ -516,15 +516,15 @@ namespace ImageSource
                             {
                                 CostTime = "AI耗时：" + elapsedTime;
                             });
-                            Mat _mat= BitmapToMat(bitmap1);
+                            Mat mask= BitmapToMat(maskBitmap);
                             Application.Current.Dispatcher.Invoke(() =>
                             {
-                                ShowImage(DrawColorMask(_mat, mat ));
+                                ShowImage(DrawColorMask(mask, mat ));
                             });
                         }
                         else if (Select_AI_Type == "gpu")
                         {
-                            bitmap1 = AI_Gpu_Disp.Run(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
+                            maskBitmap = AI_Gpu_Disp.Run(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
                             if (erro != "")
                             {
                                 stopwatch.Stop();
@@ -549,10 +549,10 @@ namespace ImageSource
                             {
                                 CostTime = "AI耗时：" + elapsedTime;
                             });
-                            Mat _mat = BitmapToMat(bitmap1);
+                            Mat mask = BitmapToMat(maskBitmap);
                             Application.Current.Dispatcher.Invoke(() =>
                             {
-                                ShowImage(DrawColorMask(_mat, mat));
+                                ShowImage(DrawColorMask(mask, mat));
                             });
                            
                         }
@@ -675,7 +675,7 @@ namespace ImageSource
                         }
                         else if (Select_AI_Type =="GPU分割")
                         {
-                            bitmap1 = EVDll.AI_GpuALL.AI_Gpu_Disp.Run(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
+                            maskBitmap = EVDll.AI_GpuALL.AI_Gpu_Disp.Run(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
                             if (erro != "")
                             {
                                 stopwatch.Stop();
@@ -700,15 +700,15 @@ namespace ImageSource
                             {
                                 CostTime = "AI耗时：" + elapsedTime;
                             });
-                            Mat _mat = BitmapToMat(bitmap1);
+                            Mat mask = BitmapToMat(maskBitmap);
                             Application.Current.Dispatcher.Invoke(() =>
                             {
-                                ShowImage(DrawColorMask(_mat, mat));
+                                ShowImage(DrawColorMask(mask, mat));
                             });
                         }
                         else if (Select_AI_Type =="GPU分类")
                         {
-                            EVDll.AI_GpuALL.AI_GpuALL.ResultList result1 = EVDll.AI_GpuALL.AI_Gpu_Disp.Run(bitmap, ref erro);
+                            EVDll.AI_GpuALL.AI_GpuALL.ResultList resultList = EVDll.AI_GpuALL.AI_Gpu_Disp.Run(bitmap, ref erro);
                             if (erro != "")
                             {
                                 stopwatch.Stop();
@@ -728,7 +728,7 @@ namespace ImageSource
                             });
                             // Only the first entry is read, so an empty result list throws an
                             // index error.
-                            string log = "ID:" + result1.Id[0].ToString() + "   Score:" + result1.Score[0].ToString("f3");
+                            string log = "ID:" + resultList.Id[0].ToString() + "   Score:" + resultList.Score[0].ToString("f3");
                             if (IslogDisp) Application.Current.Dispatcher.Invoke(() =>
                             {
                                 imageFiles.TextBox.Document.Blocks.Clear();
@@ -746,7 +746,7 @@ namespace ImageSource
                             // value falls through, so nothing is shown.
                             if(EVDll.AI_CpuALL.AI_Cpu_Disp.class_ID==3)
                             {
-                                System.Drawing.Bitmap bitmap3 = EVDll.AI_CpuALL.AI_Cpu_Disp.Run<System.Drawing.Bitmap>(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
+                                System.Drawing.Bitmap cpuMaskBitmap = EVDll.AI_CpuALL.AI_Cpu_Disp.Run<System.Drawing.Bitmap>(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
                                 if (erro != "")
                                 {
                                     stopwatch.Stop();
@@ -776,15 +776,15 @@ namespace ImageSource
                                 {
                                     CostTime = "AI耗时：" + elapsedTime;
                                 });
-                                Mat _mat = BitmapToMat(bitmap3);
+                                Mat mask = BitmapToMat(cpuMaskBitmap);
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
-                                    ShowImage(DrawColorMask(_mat, mat));
+                                    ShowImage(DrawColorMask(mask, mat));
                                 });
                             }
                             else if(EVDll.AI_CpuALL.AI_Cpu_Disp.class_ID == 1)
                             {
-                                EVDll.AI_CpuALL.AI_Cpu_All.ResultList result1 = EVDll.AI_CpuALL.AI_Cpu_Disp.Run<EVDll.AI_CpuALL.AI_Cpu_All.ResultList>(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
+                                EVDll.AI_CpuALL.AI_Cpu_All.ResultList resultList = EVDll.AI_CpuALL.AI_Cpu_Disp.Run<EVDll.AI_CpuALL.AI_Cpu_All.ResultList>(bitmap, ref erro, CONF_THRESHOLD, NMS_THRESHOLD);
                                 if (erro != "")
                                 {
                                     stopwatch.Stop();
@@ -802,7 +802,7 @@ namespace ImageSource
                                 {
                                     CostTime = "AI耗时：" + elapsedTime;
                                 });
-                                string log = "ID:" + result1.Id[0].ToString() + "   Score:" + result1.Score[0].ToString("f3");
+                                string log = "ID:" + resultList.Id[0].ToString() + "   Score:" + resultList.Score[0].ToString("f3");
                                 if (IslogDisp) Application.Current.Dispatcher.Invoke(() =>
                                 {
                                     imageFiles.TextBox.Document.Blocks.Clear();
@@ -1396,11 +1396,11 @@ namespace ImageSource
             //获取旋转矩阵
             Mat m = Cv2.GetRotationMatrix2D(center, angle, scale);
            //旋转图像
-            Mat mat1 = new Mat();
+            Mat rotatedImage = new Mat();
             // The output keeps the source size, so corners rotated outside the frame are cut off
             // and the uncovered areas are filled with black.
-            Cv2.WarpAffine(mat, mat1, m, mat.Size(), InterpolationFlags.Linear);
-            return mat1;
+            Cv2.WarpAffine(mat, rotatedImage, m, mat.Size(), InterpolationFlags.Linear);
+            return rotatedImage;
         }
         #region 执行方法
 
